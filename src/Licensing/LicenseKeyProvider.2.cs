@@ -1,6 +1,8 @@
 using System;
 using System.Management;
 using System.ComponentModel;
+using System.Net.NetworkInformation;
+using System.Text;
 using System.Security.Cryptography;
 
 namespace Licensing
@@ -118,5 +120,49 @@ namespace Licensing
                 return Sig;
             }
         }
+
+        /// <summary>
+        /// Joins the values of one property of a WMI class, of its first instance only when
+        /// firstOnly is set.
+        /// </summary>
+        static string ReadWmiProperty(string className, string propertyName, bool firstOnly)
+        {
+            StringBuilder values = new StringBuilder();
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT " + propertyName + " FROM " + className))
+            {
+                foreach (ManagementBaseObject item in searcher.Get())
+                {
+                    values.Append(Convert.ToString(item[propertyName]));
+                    if (firstOnly) break;
+                }
+            }
+            return values.ToString();
+        }
+
+        internal static string ReadBaseboardIds()
+            => ReadWmiProperty("Win32_BaseBoard", "SerialNumber", false);
+
+        internal static string ReadFirstInstanceId()
+            => ReadWmiProperty("Win32_Processor", "ProcessorId", true);
+
+        /// <summary>
+        /// The address of the first network interface that is up and not a loopback one.
+        /// </summary>
+        internal static string ReadMacAddress()
+        {
+            foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
+                if (adapter.OperationalStatus == OperationalStatus.Up && adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                    return adapter.GetPhysicalAddress().ToString();
+            return "";
+        }
+
+        internal static string ReadComputerSystemIds()
+            => ReadWmiProperty("Win32_ComputerSystemProduct", "UUID", false);
+
+        internal static string ReadSearchedSerial()
+            => ReadWmiProperty("Win32_LogicalDisk", "VolumeSerialNumber", true);
+
+        internal static string ReadBiosSerial()
+            => ReadWmiProperty("Win32_BIOS", "SerialNumber", false);
     }
 }

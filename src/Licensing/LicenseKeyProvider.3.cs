@@ -1,5 +1,6 @@
 namespace Licensing
 {
+    using System;
     using System.ComponentModel;
     using System.IO;
     using System.Runtime.CompilerServices;
@@ -38,5 +39,40 @@ namespace Licensing
             // One 16-byte block becomes 24 Base64 characters.
             return (string)ToBase64String(encryptedBytes);
         }
+
+        internal static void SetCipherMode(SymmetricAlgorithm algorithm, CipherMode mode)
+        {
+            algorithm.Mode = mode;
+        }
+
+        internal static ICryptoTransform CreateEncryptor2(SymmetricAlgorithm algorithm, byte[] key, byte[] iv)
+            => algorithm.CreateEncryptor(key, iv);
+
+        internal static Encoding GetUnicodeEncoding()
+            => Encoding.Unicode;
+
+        internal static void WriteStreamBytes(Stream stream, byte[] buffer, int offset, int count)
+        {
+            stream.Write(buffer, offset, count);
+        }
+
+        /// <summary>
+        /// Writes the final padded block through to the underlying stream.
+        /// </summary>
+        internal static void FlushCryptoStream(CryptoStream stream)
+        {
+            stream.FlushFinalBlock();
+        }
+
+        internal static byte[] ToByteArray(MemoryStream stream)
+            => stream.ToArray();
+
+        internal static void CloseStream(Stream stream)
+        {
+            stream.Close();
+        }
+
+        internal static string ToBase64String(byte[] bytes)
+            => Convert.ToBase64String(bytes);
     }
 }

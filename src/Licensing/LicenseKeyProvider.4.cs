@@ -11,6 +11,41 @@ namespace Licensing
 	{
 		internal partial class LicenseFieldKeys
 		{
+			internal static string LookupKey01;
+			internal static string FieldSeparator;
+			internal static string LicenseKeyPrefix;
+			internal static string EmailKey;
+			internal static string LookupKey05;
+			internal static string LookupKey06;
+			internal static string ChecksumKey;
+			internal static string LookupKey08;
+			internal static string ActivationKey;
+			internal static string LookupKey10;
+			internal static string LookupKey11;
+			internal static string DefaultProductName;
+			internal static string LookupKey13;
+			internal static string LookupKey14;
+			internal static string ExpirationWarningKey;
+			internal static string LookupKey16;
+			internal static string FileNameKey;
+			internal static string CompanyKey;
+			internal static string ContactKey;
+			internal static string CountryKey;
+			internal static string LanguageKey;
+			internal static string LookupKey22;
+			internal static string LookupKey23;
+			internal static string LocaleKey;
+			internal static string LicenseTypeKey;
+			internal static string LicenseCountKey;
+			internal static string LookupKey27;
+			internal static string EditionKey;
+			internal static string HardwareIdKey;
+			internal static string IssueDateKey;
+			internal static string ExpiryDateKey;
+			internal static string CustomerNameKey;
+			internal static string LookupKey33;
+			internal static string LookupKey34;
+
 			/// <summary>
 			/// Runs once, before the first use of any field name. Encrypt and Decrypt both use
 			/// these fields, so a record written here can be read back here.
@@ -357,6 +392,22 @@ namespace Licensing
 				catch
 				{ return false; }
 			}
+		}
+
+		/// <summary>
+		/// True when signature is rsa's SHA-1 signature of data.
+		/// </summary>
+		internal static bool VerifySignature(RSACryptoServiceProvider rsa, byte[] data, byte[] signature)
+			=> rsa.VerifyData(data, new SHA1CryptoServiceProvider(), signature);
+
+		/// <summary>
+		/// A key read from the XML form that RSA.ToXmlString writes; other text throws.
+		/// </summary>
+		internal static RSACryptoServiceProvider CreateRsaFromXml(string xml)
+		{
+			RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
+			rsa.FromXmlString(xml);
+			return rsa;
 		}
 	}
 

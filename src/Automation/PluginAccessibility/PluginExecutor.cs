@@ -65,18 +65,18 @@ namespace Automation.PluginAccessibility
 
             // Technology type is checked before application type, so Flash or Silverlight inside a
             // page goes to its own plug-in. Any other type leaves the channel's technology unset.
-            if (obj.Technology.techType == AAOABTechnologyType.Flash)
+            if (obj.Technology.techType == AAOABTechnologyType.FLASH)
             {
                 pluginChannel.Technology = PluginTechnology.FLASH;
             }
-            else if (obj.Technology.techType == AAOABTechnologyType.Silverlight)
+            else if (obj.Technology.techType == AAOABTechnologyType.SILVERLIGHT)
             {
                 pluginChannel.Technology = PluginTechnology.SILVERLIGHT;
                 // Silverlight is reached through its window handle as well as the process ID.
                 pluginChannel.SLWindowHwnd = obj.Technology.WinHandle;
             }
-            else if (obj.Technology.applicationType == AAOABApplicationType.WebApplication ||
-                        obj.Technology.applicationType == AAOABApplicationType.WebBrowser)
+            else if (obj.Technology.applicationType == AAOABApplicationType.EXTJSAPPLICATION ||
+                        obj.Technology.applicationType == AAOABApplicationType.WEBBROWSERAPPLICATION)
             {
                 pluginChannel.Technology = PluginTechnology.HTML;
                 pluginChannel.ApplicationType = obj.Technology.applicationType;
@@ -125,7 +125,7 @@ namespace Automation.PluginAccessibility
 
             string processId = string.Empty;
 
-            if (applicationType == AAOABApplicationType.WebBrowser)
+            if (applicationType == AAOABApplicationType.WEBBROWSERAPPLICATION)
             {
                 if (action == AAOABObjectAction.LaunchURLByValue)
                 {
@@ -152,7 +152,7 @@ namespace Automation.PluginAccessibility
             pluginChannel.Technology = PluginTechnology.HTML;
             pluginChannel.ApplicationType = applicationType;
 
-            if (applicationType == AAOABApplicationType.WebBrowser)
+            if (applicationType == AAOABApplicationType.WEBBROWSERAPPLICATION)
             {
                 pluginChannel.processId = processId;
             }
@@ -240,11 +240,11 @@ namespace Automation.PluginAccessibility
             pluginCommand.Properties.Add(new PluginObjectProperty("ParentLeft", ParentLeft.ToString()));
             pluginCommand.Properties.Add(new PluginObjectProperty("ParentTop", ParentTop.ToString()));
 
-            if (obj.Technology.techType == AAOABTechnologyType.Flash)
+            if (obj.Technology.techType == AAOABTechnologyType.FLASH)
             {
                 pluginChannel.Technology = PluginTechnology.FLASH;
             }
-            else if (obj.Technology.techType == AAOABTechnologyType.Silverlight)
+            else if (obj.Technology.techType == AAOABTechnologyType.SILVERLIGHT)
             {
                 pluginChannel.Technology = PluginTechnology.SILVERLIGHT;
                 pluginChannel.SLWindowHwnd = obj.Technology.WinHandle;

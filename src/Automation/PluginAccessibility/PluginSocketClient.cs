@@ -99,6 +99,10 @@ namespace Automation.PluginAccessibility
         {
             StringReader oStringReader = null;
 
+            // A receive of zero bytes, or one that ends in a socket error, means the connection
+            // is closed: nothing is raised and the receive is not armed again.
+            if (e.BytesTransferred == 0 || e.SocketError != SocketError.Success) return;
+
             // Appending to bf and handing it off happen under one lock, so no chunk can land in a
             // buffer that has already been raised.
             lock (_thislock)
