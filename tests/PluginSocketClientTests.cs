@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -8,16 +9,19 @@ using Xunit;
 
 namespace PluginAccessibility.Tests
 {
-    public class PluginSocketClientTests
+    public class PluginSocketClientTests : IDisposable
     {
+        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly PluginSocketClient client = new PluginSocketClient();
         readonly List<string> messages = new List<string>();
         readonly AutoResetEvent received = new AutoResetEvent(false);
 
         /// <summary>
-        /// Connects a client to a listener on 127.0.0.1 and has the listener send one message.
+        /// Connects the client to the listener on 127.0.0.1 and has the listener send one message.
         /// </summary>
-        TcpClient ConnectAndGreet(PluginSocketClient client, TcpListener listener)
+        TcpClient ConnectAndGreet()
         {
+            listener.Start();
             client.OnMessageReceived += message =>
             {
                 lock (messages) messages.Add(message);
@@ -31,13 +35,16 @@ namespace PluginAccessibility.Tests
             return server;
         }
 
+        public void Dispose()
+        {
+            client.Close();
+            listener.Stop();
+        }
+
         [Fact]
         public void RaisesWhatTheListenerSendsAndDeliversWhatItSends()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            PluginSocketClient client = new PluginSocketClient();
-            using (TcpClient server = ConnectAndGreet(client, listener))
+            using (TcpClient server = ConnectAndGreet())
             {
                 Assert.Equal("#CONNECT##RUNNING", messages[0]);
                 client.Send("#START#");
@@ -45,22 +52,16 @@ namespace PluginAccessibility.Tests
                 server.GetStream().ReadTimeout = 5000;
                 int count = server.GetStream().Read(buffer, 0, buffer.Length);
                 Assert.Equal("#START#", Encoding.UTF8.GetString(buffer, 0, count));
-                client.Close();
             }
-            listener.Stop();
         }
 
         [Fact]
         public void ClosedConnectionRaisesNoFurtherMessage()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            PluginSocketClient client = new PluginSocketClient();
-            using (TcpClient server = ConnectAndGreet(client, listener))
+            using (TcpClient server = ConnectAndGreet())
             {
                 client.Close();
             }
-            listener.Stop();
             Thread.Sleep(500);
             lock (messages) Assert.Equal(new[] { "#CONNECT##RUNNING" }, messages);
         }

@@ -141,15 +141,11 @@ namespace Licensing
 							if (getValidationData)
 								LicenseVerification.LicenseValidator.ValidationData = signedRecord;
 							if (deactivate)
-							{
 								LicenseActivation.LicenseActivator.ResultText = DecryptString(key + record.CustomerName);
-								IsRegistered = false;
-								CurrentLicense = null;
-								return new KeyLicense(Convert.ToBase64String(signedRecord));
-							}
-							IsRegistered = true;
-							CurrentLicense = new KeyLicense(Convert.ToBase64String(signedRecord));
-							return CurrentLicense;
+							License license = new KeyLicense(Convert.ToBase64String(signedRecord));
+							IsRegistered = !deactivate;
+							CurrentLicense = deactivate ? null : license;
+							return license;
 						}
 					}
 				}
