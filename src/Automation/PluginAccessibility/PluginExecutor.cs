@@ -139,7 +139,7 @@ namespace Automation.PluginAccessibility
                 }
             }
 
-            // For application types other than WebBrowser, processId stays empty and is never set
+            // For application types other than WEBBROWSERAPPLICATION, processId stays empty and is never set
             // on the channel.
             PluginChannel pluginChannel = new PluginChannel();
 
