@@ -139,8 +139,8 @@ namespace Automation.PluginAccessibility
                 }
             }
 
-            // For application types other than WEBBROWSERAPPLICATION, processId stays empty and is never set
-            // on the channel.
+            // For application types other than WEBBROWSERAPPLICATION, processId stays empty and is
+            // never set on the channel.
             PluginChannel pluginChannel = new PluginChannel();
 
             PluginCommand command = new PluginCommand(PluginCommandType.OPEN_URL);
