@@ -40,7 +40,7 @@ namespace LicenseHost
         /// </summary>
         internal void StoreLicenseStatus(LicenseStatus status)
         {
-            File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(CurrentLicense).Assembly.Location), Licensing.LicenseKeyProvider.LicenseFieldKeys.FileNameKey + ".status"), status.ToString());
+            File.WriteAllText(Licensing.LicenseKeyProvider.LicenseFilePath(typeof(CurrentLicense)) + ".status", status.ToString());
         }
     }
 }

@@ -121,7 +121,7 @@ namespace Licensing
 				IsChecked = true;
 				try
 				{
-					string licenseFile = Path.Combine(Path.GetDirectoryName(type.Assembly.Location), LicenseFieldKeys.FileNameKey);
+					string licenseFile = LicenseFilePath(type);
 					byte[] data = reactivate ? Convert.FromBase64String(key) : licenseData ?? (File.Exists(licenseFile) ? File.ReadAllBytes(licenseFile) : null);
 					if (data != null && new KeyVerifier().Verify(data))
 					{
@@ -158,6 +158,14 @@ namespace Licensing
 					throw new LicenseException(type);
 				return null;
 			}
+		}
+
+		/// <summary>
+		/// The licence file beside the assembly of type.
+		/// </summary>
+		internal static string LicenseFilePath(Type type)
+		{
+			return Path.Combine(Path.GetDirectoryName(type.Assembly.Location), LicenseFieldKeys.FileNameKey);
 		}
 
 		internal static void ShowMessage(string message)
