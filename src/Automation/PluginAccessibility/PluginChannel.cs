@@ -17,7 +17,7 @@ namespace Automation.PluginAccessibility
     public class PluginChannel
     {
 
-        bool isConnected;
+        volatile bool isConnected;
         bool connectResponse;
 
         PluginSocketClient clientSocket;
@@ -65,7 +65,7 @@ namespace Automation.PluginAccessibility
         /// <summary>
         /// Indicates that creation command send to coponent.
         /// </summary>
-        public bool isConfigurationSend;
+        public volatile bool isConfigurationSend;
 
 
         AAOABApplicationType applicationType;
@@ -186,7 +186,7 @@ namespace Automation.PluginAccessibility
                     // Replaces any accumulated text with the payload after the #INFO# prefix.
                     response = strResponse.Substring("#INFO#".Length);
                     if (!string.IsNullOrEmpty(APACommon.objectMapperFile) && !response.Equals("#SUCCESS#") &&
-                        (response.Equals(APACommon.objectMapperFile) ||
+                        (!response.Equals(APACommon.objectMapperFile) &&
                         !response.ToLower().Equals(APACommon.objectMapperFile.ToLower())))
                     {
                         
@@ -399,9 +399,12 @@ namespace Automation.PluginAccessibility
                 clientSocket.Connect("127.0.0.1", 4530);
 
 
-                // Blocks until clientSocket_OnConnected sets isConnected.
+                // Blocks until clientSocket_OnConnected sets isConnected; a connect that has not
+                // completed within 5 seconds, as when it failed, is a CONNECTION_ERROR.
+                DateTime dt = DateTime.Now;
                 do
                 {
+                    if (((TimeSpan)(DateTime.Now - dt)).TotalSeconds > 5) return PluginStatus.CONNECTION_ERROR;
                 } while (!isConnected);
                 
                 return PluginStatus.SUCCESS;
@@ -422,9 +425,9 @@ namespace Automation.PluginAccessibility
         /// <returns>Status of the method.</returns>
         public PluginStatus Close()
         {
-            // Requires a prior Create, because clientSocket is null until then. The flags are
+            // clientSocket is null until Create gets past starting the server. The flags are
             // cleared so the next Create starts a fresh handshake.
-            clientSocket.Close();
+            if (clientSocket != null) clientSocket.Close();
             isConnected = false;
             isConfigurationSend = false;
             return PluginStatus.SUCCESS;
@@ -439,8 +442,8 @@ namespace Automation.PluginAccessibility
         /// <returns>Status of the method.</returns>
         public PluginStatus SendCommand(PluginCommand cmdPlugin)
         {
-            // Handshake: send #START#, then block until a reply sets the event. connectResponse is
-            // cleared first so that only this reply counts.
+            // Handshake: send #START#, then block until a reply sets the event, for at most 30
+            // seconds. connectResponse is cleared first so that only this reply counts.
             mreResponse.Reset();
             if (!isConnected) return PluginStatus.NOT_CONNECTED;
 
@@ -450,7 +453,7 @@ namespace Automation.PluginAccessibility
             connectResponse = false;
             Thread.Sleep(100);
             clientSocket.Send("#START#");
-            mreResponse.WaitOne();
+            if (!mreResponse.WaitOne(30000)) return PluginStatus.RECEIVE_TIMEOUT;
             // Mouse events are injected only for SILVERLIGHT, and only when the plugin answered
             // #RUNNING.
             if (Technology == PluginTechnology.SILVERLIGHT)
@@ -521,6 +524,8 @@ namespace Automation.PluginAccessibility
             if (string.IsNullOrEmpty(command)) return PluginStatus.CREATE_TREE_ERROR;
             if (!isConnected) return PluginStatus.NOT_CONNECTED;
 
+            // Reset before sending so that only the reply to this command releases a wait below.
+            mreResponse.Reset();
             clientSocket.Send(command);
             // Only these four markers block for a reply; #PREVPAGE# is matched in any letter case.
             if (command.Contains("#OPENURL#"))

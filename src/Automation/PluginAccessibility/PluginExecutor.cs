@@ -82,7 +82,7 @@ namespace Automation.PluginAccessibility
                 pluginChannel.ApplicationType = obj.Technology.applicationType;
             }
 
-            PluginStatus status;
+            PluginStatus status = PluginStatus.CONNECTION_ERROR;
 
             try
             {
@@ -90,9 +90,8 @@ namespace Automation.PluginAccessibility
                 status = pluginChannel.Create();
 
                 // Spins until the channel reports its configuration sent, then waits 200 ms more.
-                // Any exception from Create or the wait is discarded, and the command is still
-                // sent.
-                while (!pluginChannel.isConfigurationSend)
+                // A channel that Create could not open fails the call before the command is sent.
+                while (status == PluginStatus.SUCCESS && !pluginChannel.isConfigurationSend)
                 {
 
                 }
@@ -102,6 +101,7 @@ namespace Automation.PluginAccessibility
             catch
             {
             }
+            if (status != PluginStatus.SUCCESS) throw new Exception("Unable to connect to the browser plugin: " + status);
 
             pluginChannel.SendCommand(pluginCommand);
             // The reply is read only after Close.
@@ -157,11 +157,12 @@ namespace Automation.PluginAccessibility
                 pluginChannel.processId = processId;
             }
 
+            PluginStatus status = PluginStatus.CONNECTION_ERROR;
             try
             {
-                PluginStatus status = pluginChannel.Create();
+                status = pluginChannel.Create();
 
-                while (!pluginChannel.isConfigurationSend)
+                while (status == PluginStatus.SUCCESS && !pluginChannel.isConfigurationSend)
                 {
                 }
                 Thread.Sleep(200);
@@ -169,6 +170,7 @@ namespace Automation.PluginAccessibility
             catch
             {
             }
+            if (status != PluginStatus.SUCCESS) throw new Exception("Unable to connect to the browser plugin: " + status);
 
             pluginChannel.SendCommand(command);
             pluginChannel.Close();
@@ -186,6 +188,7 @@ namespace Automation.PluginAccessibility
             pluginChannel.SendCommand(AAOABObjectAction.LoadAPlugin + "," + baseUrl);
             Thread.Sleep(200);
             string temp = pluginChannel.GetResponseString();
+            pluginChannel.Close();
             return "HTML.Activate(this,'" + temp + "')";
         }
 
@@ -250,12 +253,12 @@ namespace Automation.PluginAccessibility
                 pluginChannel.SLWindowHwnd = obj.Technology.WinHandle;
             }
             
-            PluginStatus status;
+            PluginStatus status = PluginStatus.CONNECTION_ERROR;
 
             try
             {
                 status = pluginChannel.Create();
-                while (!pluginChannel.isConfigurationSend)
+                while (status == PluginStatus.SUCCESS && !pluginChannel.isConfigurationSend)
                 {
                 }
                 Thread.Sleep(200);
@@ -263,6 +266,7 @@ namespace Automation.PluginAccessibility
             catch
             {
             }
+            if (status != PluginStatus.SUCCESS) throw new Exception("Unable to connect to the browser plugin: " + status);
 
             pluginChannel.SendCommand(pluginCommand);
             pluginChannel.Close();

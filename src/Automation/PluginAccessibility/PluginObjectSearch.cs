@@ -55,31 +55,34 @@ namespace Automation.PluginAccessibility
             }
 
 
-            PluginStatus status;
+            PluginStatus status = PluginStatus.CONNECTION_ERROR;
             try
             {
                 // Spins until the receive thread answers #START_CONFIGURATION#, then waits a
-                // further 200 ms before sending. An exception from Create is ignored.
+                // further 200 ms before sending. A channel that Create could not open fails the
+                // search before anything is sent.
                 status = pc.Create();
-                while (!pc.isConfigurationSend) ;
+                while (status == PluginStatus.SUCCESS && !pc.isConfigurationSend) ;
                 System.Threading.Thread.Sleep(200);
 
             }
             catch
             { 
             }
+            if (status != PluginStatus.SUCCESS) throw new Exception("Unable to connect to the browser plugin: " + status);
 
             // SEARCH_OBJECT makes SendCommand wait for a terminal marker before Close runs.
             pc.SendCommand(cmd);
             pc.Close();
 
             string strResponse = pc.GetResponseString();
+            if (string.IsNullOrEmpty(strResponse)) return null;
 
             PluginObjectNode objNode = new PluginObjectNode();
             // The reply is parsed in the CAPTURE_OBJECT_NODE format.
             objNode.ConvertStringToXML(strResponse, PluginCommandType.CAPTURE_OBJECT_NODE);
 
-            // null means no node was found or the node has no properties.
+            // null means no reply, no node was found or the node has no properties.
             if (objNode.objNode == null || objNode.objNode.Properties.Count == 0) return null;
             return objNode;
         }

@@ -213,7 +213,7 @@ namespace Automation.PluginAccessibility
             if (objPluginChannel != null && !objPluginChannel.isConfigurationSend)
             {
                 objStatus = objPluginChannel.Create();
-                while (!objPluginChannel.isConfigurationSend)
+                while (objStatus == PluginStatus.SUCCESS && !objPluginChannel.isConfigurationSend)
                 {
                 }
                 Thread.Sleep(200);

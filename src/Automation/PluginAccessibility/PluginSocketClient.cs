@@ -36,6 +36,7 @@ namespace Automation.PluginAccessibility
         private object _thislock;
         private String clientId;
         private StringBuilder bf;
+        private Decoder decoder;
 
         #endregion
 
@@ -61,7 +62,8 @@ namespace Automation.PluginAccessibility
             connectEventArgs.UserToken = clientSocket;
             connectEventArgs.RemoteEndPoint = serverEndPoint;
             connectEventArgs.Completed += new EventHandler<SocketAsyncEventArgs>(OnConnect);
-            clientSocket.ConnectAsync(connectEventArgs);
+            // A connect that completes at once raises no Completed, so OnConnect is called here.
+            if (!clientSocket.ConnectAsync(connectEventArgs)) OnConnect(clientSocket, connectEventArgs);
         }
 
         /// <summary>
@@ -71,8 +73,11 @@ namespace Automation.PluginAccessibility
         /// <param name="e"></param>
         void OnConnect(object sender, SocketAsyncEventArgs e)
         {
+            // A failed connect arms no receive and raises no OnConnected.
+            if (e.SocketError != SocketError.Success) return;
             // The connect args are reused for every receive. One read fills at most 20000 bytes,
-            // so a longer reply arrives over several OnReceive calls and is joined in bf.
+            // so a longer reply arrives over several OnReceive calls and is joined in bf; the
+            // decoder keeps a character split between two reads until its last bytes arrive.
             byte[] buffer = new byte[20000];
             e.SetBuffer(buffer, 0, buffer.Length);
             // After this switch, every later completion of the same args goes to OnReceive instead
@@ -109,8 +114,8 @@ namespace Automation.PluginAccessibility
             {
                 try
                 {
-                    string data = Encoding.UTF8.GetString(e.Buffer, e.Offset, e.BytesTransferred);
-                    bf.Append(data);
+                    char[] data = new char[Encoding.UTF8.GetMaxCharCount(e.BytesTransferred)];
+                    bf.Append(data, 0, decoder.GetChars(e.Buffer, e.Offset, e.BytesTransferred, data, 0));
 
                     // A message ends when no more bytes are waiting on the socket. The collected
                     // text is then raised as one message, and bf starts again empty.
@@ -164,7 +169,7 @@ namespace Automation.PluginAccessibility
         public void Close()
         {
             // Errors from Shutdown or Disconnect are ignored, so Close can be called in any socket
-            // state.
+            // state; the socket is then closed, releasing its handle.
             try
             {
                 clientSocket.Shutdown(SocketShutdown.Both);
@@ -173,15 +178,18 @@ namespace Automation.PluginAccessibility
             catch 
             {
             }
+            clientSocket.Close();
         }
 
          /// <summary>
-         /// The lock and the buffer must exist before Connect, because OnReceive uses both.
+         /// The lock, the buffer and the decoder must exist before Connect, because OnReceive uses
+         /// them.
          /// </summary>
          public PluginSocketClient()
         {
             _thislock = new object();
             bf = new StringBuilder();
+            decoder = Encoding.UTF8.GetDecoder();
         }
 
         #endregion
