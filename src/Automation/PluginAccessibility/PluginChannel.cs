@@ -186,8 +186,7 @@ namespace Automation.PluginAccessibility
                     // Replaces any accumulated text with the payload after the #INFO# prefix.
                     response = strResponse.Substring("#INFO#".Length);
                     if (!string.IsNullOrEmpty(APACommon.objectMapperFile) && !response.Equals("#SUCCESS#") &&
-                        (!response.Equals(APACommon.objectMapperFile) &&
-                        !response.ToLower().Equals(APACommon.objectMapperFile.ToLower())))
+                        !response.ToLower().Equals(APACommon.objectMapperFile.ToLower()))
                     {
                         
                         clientSocket.Send("cnfcmd><configuration><objmapperFile>" + APACommon.objectMapperFile);
