@@ -93,7 +93,7 @@ namespace Automation.PluginAccessibility
         /// Moves the cursor to the centre of the window when entering, else to just outside its
         /// top left corner.
         /// </summary>
-        public void RaiseMoveMove(bool isEntering)
+        public void RaiseMouseMove(bool isEntering)
         {
             RECT rect;
             GetWindowRect(windowHandle, out rect);

@@ -587,7 +587,7 @@ namespace Automation.PluginAccessibility
                             lock (lockThread)
                             {
                                 Thread.Sleep(100);
-                                bper.RaiseMoveMove(true);
+                                bper.RaiseMouseMove(true);
                                 Thread.Sleep(400);
                             }
                         }
@@ -606,7 +606,7 @@ namespace Automation.PluginAccessibility
 
                         if (!IsHotKeyAlreadyInUse())
                         {
-                            bper.RaiseMoveMove(false);
+                            bper.RaiseMouseMove(false);
                             Thread.Sleep(300);
                         }
                     }));
