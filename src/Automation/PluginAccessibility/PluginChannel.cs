@@ -256,23 +256,22 @@ namespace Automation.PluginAccessibility
             DateTime dt = DateTime.Now;
             while (true)
             {
-                if ((ExecutionWait > 0) && (((TimeSpan)(DateTime.Now - dt)).TotalSeconds > (ExecutionWait * 4))) break;
-                // TrimEnd with an empty array trims white space.
-                if (response.TrimEnd(new Char[0]).EndsWith("#SUCCESS#") ||
-                    response.TrimEnd(new Char[0]).EndsWith("#ERROR#") ||
-                    response.TrimEnd(new Char[0]).EndsWith("#NONE#") ||
-                    response.TrimEnd(new Char[0]).EndsWith("#FAILURE#"))
+                if ((ExecutionWait > 0) && ((DateTime.Now - dt).TotalSeconds > (ExecutionWait * 4))) break;
+                if (response.TrimEnd().EndsWith("#SUCCESS#") ||
+                    response.TrimEnd().EndsWith("#ERROR#") ||
+                    response.TrimEnd().EndsWith("#NONE#") ||
+                    response.TrimEnd().EndsWith("#FAILURE#"))
                     break;
                 // For SILVERLIGHT, #HELLO# is re-sent once per 5-second round.
                 if(Technology == PluginTechnology.SILVERLIGHT)
                 clientSocket.Send("#HELLO#");
                 DateTime dt1 = DateTime.Now;
-                while (((TimeSpan)(DateTime.Now - dt1)).TotalSeconds < 5)
+                while ((DateTime.Now - dt1).TotalSeconds < 5)
                 {
-                    if (response.TrimEnd(new Char[0]).EndsWith("#SUCCESS#") ||
-                        response.TrimEnd(new Char[0]).EndsWith("#ERROR#") ||
-                        response.TrimEnd(new Char[0]).EndsWith("#NONE#") ||
-                        response.TrimEnd(new Char[0]).EndsWith("#FAILURE#"))
+                    if (response.TrimEnd().EndsWith("#SUCCESS#") ||
+                        response.TrimEnd().EndsWith("#ERROR#") ||
+                        response.TrimEnd().EndsWith("#NONE#") ||
+                        response.TrimEnd().EndsWith("#FAILURE#"))
                         break;
                     if (!(string.IsNullOrEmpty(errorResponse)))
                     {
@@ -321,7 +320,7 @@ namespace Automation.PluginAccessibility
             DateTime dt = DateTime.Now;
             while (true)
             {
-                if (((TimeSpan)(DateTime.Now - dt)).TotalSeconds > 5) break;
+                if ((DateTime.Now - dt).TotalSeconds > 5) break;
                 try
                 {
                     mutex = Mutex.OpenExisting("Global\\BrwExtMutex");
@@ -403,7 +402,7 @@ namespace Automation.PluginAccessibility
                 DateTime dt = DateTime.Now;
                 do
                 {
-                    if (((TimeSpan)(DateTime.Now - dt)).TotalSeconds > 5) return PluginStatus.CONNECTION_ERROR;
+                    if ((DateTime.Now - dt).TotalSeconds > 5) return PluginStatus.CONNECTION_ERROR;
                 } while (!isConnected);
                 
                 return PluginStatus.SUCCESS;
@@ -470,7 +469,7 @@ namespace Automation.PluginAccessibility
                     // For FLASH or HTML, #RESPONSE# is sent about every 100 ms for as long as
                     // connectResponse stays true, up to 3 seconds.
                     DateTime dt = DateTime.Now;
-                    while ((connectResponse) && (((TimeSpan)(DateTime.Now - dt)).TotalSeconds < 3))
+                    while ((connectResponse) && ((DateTime.Now - dt).TotalSeconds < 3))
                     {
                         Thread.Sleep(100);
                         clientSocket.Send("#RESPONSE#");
