@@ -552,7 +552,6 @@ namespace Automation.PluginAccessibility
         public void StartInjectMethod()
         {
             Thread thrdClick = null;
-            bool isAborted = false;
             object lockThread = new object();
 
             // true is raised before any work, and false is always raised in the finally block.
@@ -628,7 +627,7 @@ namespace Automation.PluginAccessibility
                         }
                         // GetProcessById throws ArgumentException when no process has that id; the
                         // catch closes the channel and rethrows the message.
-                        if (Process.GetProcessById((Convert.ToInt32(processId))) == null)
+                        if (Process.GetProcessById(Convert.ToInt32(processId)) == null)
                         {
                             Close();
                             throw new Exception("Unable to connect to browser application. The application may be closed.");
@@ -649,11 +648,7 @@ namespace Automation.PluginAccessibility
                     click.StartInfo.RedirectStandardError = true;
                     click.StartInfo.CreateNoWindow = true;
 
-                    isAborted = true;
-
                     click.Start();
-
-                    DateTime st = DateTime.Now;
 
                     // The worker thread starts only after the helper's mutex has gone or 5 seconds
                     // have passed, plus a further 500 ms.
@@ -673,8 +668,6 @@ namespace Automation.PluginAccessibility
                         catch { }
                         throw new Exception("Waiting time exceeded for third party test tool to finish parsing the content.");
                     }
-
-                    isAborted = false;
 
                     // Once the helper exits, the worker is aborted. The cursor is returned to its
                     // saved position, a mouse down is sent, and the saved window is brought back
@@ -738,7 +731,6 @@ namespace Automation.PluginAccessibility
             {
                 // Any failure closes the channel and rethrows with the original exception as inner
                 // exception.
-                isAborted = true;
                 Thread.Sleep(500);
                 Close();
                 throw new Exception(ex.Message, ex);
@@ -747,7 +739,6 @@ namespace Automation.PluginAccessibility
             {
 
                 // Cleanup is repeated here for paths that threw before the worker was stopped.
-                isAborted = true;
                 //We need to guarantee raising of false so keep in finally.
                 if (null != OnPluginInject)
                     OnPluginInject(false);
