@@ -102,8 +102,6 @@ namespace Automation.PluginAccessibility
         /// <param name="e"></param>
         void OnReceive(Object sender, SocketAsyncEventArgs e)
         {
-            StringReader oStringReader = null;
-
             // A receive of zero bytes, or one that ends in a socket error, means the connection
             // is closed: nothing is raised and the receive is not armed again.
             if (e.BytesTransferred == 0 || e.SocketError != SocketError.Success) return;
@@ -129,12 +127,6 @@ namespace Automation.PluginAccessibility
                 }
                 catch
                 {
-                }
-
-                finally
-                {
-                    if (oStringReader != null)
-                        oStringReader.Close();
                 }
                 // Re-arming with the same args keeps the receive loop running after every chunk,
                 // including one whose handling threw.
