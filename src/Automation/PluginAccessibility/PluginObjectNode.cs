@@ -38,8 +38,8 @@ namespace Automation.PluginAccessibility
 
         #region Methods
 
-        public void ConvertStringToXML(String xmlString, PluginCommandType commandType = PluginCommandType.CAPTURE_OBJECT_NODE
-             ){
+        public void ConvertStringToXML(String xmlString, PluginCommandType commandType = PluginCommandType.CAPTURE_OBJECT_NODE)
+        {
             XmlDocument doc = new XmlDocument();
             // A null resolver stops the parser from fetching external entities or DTDs.
             doc.XmlResolver = null;

@@ -15,7 +15,6 @@ namespace Automation.PluginAccessibility
     /// </summary>
     [Serializable]
     public class PluginObjectTree
-
     {
         #region Fields
 
@@ -73,10 +72,10 @@ namespace Automation.PluginAccessibility
         }
 
         #endregion
-         /// <summary>
-         /// A null channel makes the first command build a new one from this tree's current values.
-         /// </summary>
-         public PluginObjectTree()
+        /// <summary>
+        /// A null channel makes the first command build a new one from this tree's current values.
+        /// </summary>
+        public PluginObjectTree()
         {
             objPluginChannel = null;
             SLWindowHandle = string.Empty;
@@ -89,8 +88,7 @@ namespace Automation.PluginAccessibility
         public PluginStatus Create(IntPtr wndHandle,int parentLeft, int parentTop)
         {
             // The parent's left and top go along as properties of the command.
-            PluginCommand apCommand = new PluginCommand(PluginCommandType.CREATE_AVATAR
-                            );
+            PluginCommand apCommand = new PluginCommand(PluginCommandType.CREATE_AVATAR);
 
             apCommand.Properties.Add(new PluginObjectProperty(ResourceLoader.ReadEmbeddedString(3980), parentLeft.ToString()));
             apCommand.Properties.Add(new PluginObjectProperty(ResourceLoader.ReadEmbeddedString(4004), parentTop.ToString()));
@@ -134,8 +132,7 @@ namespace Automation.PluginAccessibility
         public PluginObjectNode GetObjectNodeFromPoint(int x, int y, AAObjectCriteria criteria,PluginCommandType typeOfCommand)
         {
             String xmlString= String.Empty;
-            PluginCommand apCommand = new PluginCommand(typeOfCommand
-                );
+            PluginCommand apCommand = new PluginCommand(typeOfCommand);
 
             apCommand.Properties.Add(new PluginObjectProperty(ResourceLoader.ReadEmbeddedString(4026), x.ToString()));
             apCommand.Properties.Add(new PluginObjectProperty(ResourceLoader.ReadEmbeddedString(4042), y.ToString()));
@@ -266,8 +263,7 @@ namespace Automation.PluginAccessibility
             }
         }
 
-        private PluginObjectNode DeserializePluginObjectNode(String xmlString,PluginCommandType commandType = PluginCommandType.CAPTURE_OBJECT_NODE
-         )
+        private PluginObjectNode DeserializePluginObjectNode(String xmlString,PluginCommandType commandType = PluginCommandType.CAPTURE_OBJECT_NODE)
         {
             PluginObjectNode objNode = new PluginObjectNode();
             

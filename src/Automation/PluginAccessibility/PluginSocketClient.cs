@@ -173,11 +173,11 @@ namespace Automation.PluginAccessibility
             clientSocket.Close();
         }
 
-         /// <summary>
-         /// The lock, the buffer and the decoder must exist before Connect, because OnReceive uses
-         /// them.
-         /// </summary>
-         public PluginSocketClient()
+        /// <summary>
+        /// The lock, the buffer and the decoder must exist before Connect, because OnReceive uses
+        /// them.
+        /// </summary>
+        public PluginSocketClient()
         {
             _thislock = new object();
             bf = new StringBuilder();
