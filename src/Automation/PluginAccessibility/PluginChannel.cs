@@ -208,17 +208,9 @@ namespace Automation.PluginAccessibility
                     mreResponse.Set();
                     errorResponse = strResponse;
                 }
-                else if (strResponse.StartsWith("#START_CONFIGURATION#"))
-                {
-                }
                 else if (strResponse.StartsWith("#BROWSER#"))
                 {
                     response = strResponse;
-                    mreResponse.Set();
-                }
-                else if (strResponse.StartsWith("#ADDCOORDINATE#"))
-                {
-                    response = strResponse.Substring("#ADDCOORDINATE#".Length);
                     mreResponse.Set();
                 }
                 else
