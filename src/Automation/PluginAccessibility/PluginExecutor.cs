@@ -187,9 +187,9 @@ namespace Automation.PluginAccessibility
             PluginStatus status = pluginChannel.Create();
             pluginChannel.SendCommand(AAOABObjectAction.LoadAPlugin + "," + baseUrl);
             Thread.Sleep(200);
-            string temp = pluginChannel.GetResponseString();
+            string pluginReply = pluginChannel.GetResponseString();
             pluginChannel.Close();
-            return "HTML.Activate(this,'" + temp + "')";
+            return "HTML.Activate(this,'" + pluginReply + "')";
         }
 
         /// <summary>
